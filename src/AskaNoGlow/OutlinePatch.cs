@@ -6,11 +6,9 @@
  * through.
  */
 using HarmonyLib;
-using Il2CppInterop.Runtime;
 using SandSailorStudio;
 using SSSGame;
 using SSSGame.Render;
-using UnityEngine.SceneManagement;
 
 namespace AskaNoGlow;
 
